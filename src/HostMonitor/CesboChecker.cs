@@ -96,6 +96,7 @@ namespace HostMonitor
                                    null,
                                    cookies,
 			               origin,
+			               "",
 			               WebSocketVersion.Rfc6455);
 
 
