@@ -24,7 +24,7 @@ namespace Threading
     /// <summary>
     /// Creates a thread pool where the number of threads can be set, and additional worker threads queue up for an available thread.
     /// </summary>
-    class Pool
+    public class Pool
     {
         private Thread check;
         private Thread run;
@@ -79,14 +79,14 @@ namespace Threading
 
             if (tp == Type.Thread)
             {
-                foreach (var pp in thp)
+                foreach (var pp in thp.ToList())
                 {
                     if (!object.ReferenceEquals(pp, null))
                     {
+                        pp.Value.Abort();
                         lock (this)
                         {
                             thp.Remove(pp);
-                            Queue.Dequeue();
                             ThreadsRunning--;
                         }
                     }
@@ -132,7 +132,8 @@ namespace Threading
                         if (ThreadsRunning < max_Threads)
                         {
                             Console.WriteLine("Found free thread!");
-                            var Item = ((ThreadItem)this.Queue.ElementAt(i));
+                            var Item = ((ThreadItem)this.Queue.Dequeue());
+                            RunThread(Item);
                         }
                         else
                         {
