@@ -11,6 +11,8 @@ namespace XmlCom
     {
         public Settings _set;
         public eq_type _eq;
+        // Where LoadTypesRemote and NewRelease read eq_type.xml and version
+        public string remote_url = "http://www.beltetor.ro/downloads/HostMonitor/";
 
         public Settings LoadSetings()
         {
@@ -72,7 +74,7 @@ namespace XmlCom
         {
             try
             {
-                XmlTextReader reader = new XmlTextReader("http://www.beltetor.ro/downloads/HostMonitor/eq_type.xml");
+                XmlTextReader reader = new XmlTextReader(remote_url + "eq_type.xml");
                 reader.DtdProcessing = DtdProcessing.Prohibit;
                 XmlSerializer ser = new XmlSerializer(typeof(eq_type));
                 _eq = (eq_type)ser.Deserialize(reader);
@@ -126,7 +128,7 @@ namespace XmlCom
         public bool NewRelease()
         {
             WebClient wc = new WebClient();
-            Version v_remote = new Version(wc.DownloadString("http://www.beltetor.ro/downloads/HostMonitor/version"));
+            Version v_remote = new Version(wc.DownloadString(remote_url + "version"));
             wc.Dispose();
             if (v_remote.CompareTo(new Version(Application.ProductVersion)) > 0)
             {
