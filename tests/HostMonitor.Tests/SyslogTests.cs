@@ -1,0 +1,51 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+using XmlCom;
+
+namespace HostMonitor.Tests
+{
+    public class SyslogTests
+    {
+        static string Logged(bool use_syslog, bool important)
+        {
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                server.Client.ReceiveTimeout = 2000;
+                Settings s = Make.Settings(60000);
+                s.use_syslog = use_syslog;
+                s.syslog_ip = "127.0.0.1";
+                s.syslog_port = ((IPEndPoint)server.Client.LocalEndPoint).Port.ToString();
+
+                using (Window w = new Window(s))
+                {
+                    w.On(() => w.Form.log("disk full", important));
+                }
+                try
+                {
+                    IPEndPoint from = null;
+                    return Encoding.UTF8.GetString(server.Receive(ref from));
+                }
+                catch (SocketException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        [Fact]
+        public void A_logged_line_goes_to_syslog_as_one_datagram()
+        {
+            // Local0 (16) * 8 + Error (3), then Information (6)
+            Assert.Matches(@"^<131>1 \d{4}-\d\d-\d\dT\d\d:\d\d:\d\d\.\d{6}[+-]\d\d:\d\d \S+ (\S+) \d+ \1 - disk full$", Logged(true, true));
+            Assert.StartsWith("<134>1 ", Logged(true, false));
+        }
+
+        [Fact]
+        public void Nothing_goes_to_syslog_without_use_syslog()
+        {
+            Assert.Null(Logged(false, true));
+        }
+    }
+}
