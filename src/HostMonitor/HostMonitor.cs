@@ -42,6 +42,12 @@ namespace HostMonitor
 
         private void HostMonitor_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Mono does not close owned forms with their owner; an open ViewSubelements would keep
+            // its refresh thread, and so the program, running.
+            foreach (Form f in OwnedForms)
+            {
+                f.Close();
+            }
             timerStatus.Stop();
             snmpChecker.Stop();
             cesboChecker.Stop();
