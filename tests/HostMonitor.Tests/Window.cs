@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -54,9 +55,14 @@ namespace HostMonitor.Tests
             return On(() => (T)form.Controls[name]);
         }
 
+        IEnumerable<Host> Hosts
+        {
+            get { return Form.sSetings.GroupsInfo.Cast<Group>().SelectMany(g => g.HostsInfo.Cast<Host>()); }
+        }
+
         public Host Host(string description)
         {
-            return Form.sSetings.GroupsInfo.Cast<Group>().SelectMany(g => g.HostsInfo.Cast<Host>()).Single(h => h.description == description);
+            return Hosts.Single(h => h.description == description);
         }
 
         public string[] Log()
@@ -73,7 +79,7 @@ namespace HostMonitor.Tests
         public void Dispose()
         {
             // A check under way may still log through the window, so closing waits for it.
-            Wait.Until(() => Form.sSetings.GroupsInfo.Cast<Group>().SelectMany(g => g.HostsInfo.Cast<Host>()).All(h => !h.snmp_running), 15000);
+            Wait.Until(() => Hosts.All(h => !h.snmp_running), 15000);
             On(Form.Close);
             ui.Join();
         }
