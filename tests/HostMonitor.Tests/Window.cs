@@ -24,6 +24,23 @@ namespace HostMonitor.Tests
         // Where LoadSetings reads Settings.xml
         public static readonly string SettingsPath = Environment.OSVersion.Version.Major >= 6 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HostMonitor", "Settings.xml") : "Settings.xml";
 
+        // The Settings.xml found before the tests ran (null: none), and whether its folder was there; put back when they end.
+        static readonly byte[] found = File.Exists(SettingsPath) ? File.ReadAllBytes(SettingsPath) : null;
+        static readonly bool folderFound = Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(SettingsPath)));
+
+        static Window()
+        {
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => PutBack();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => PutBack();
+        }
+
+        static void PutBack()
+        {
+            if (found != null) File.WriteAllBytes(SettingsPath, found);
+            else if (!folderFound) Directory.Delete(Path.GetDirectoryName(Path.GetFullPath(SettingsPath)), true);
+            else File.Delete(SettingsPath);
+        }
+
         public Window(Settings settings)
         {
             new SettingsFunctions().SaveSettings(settings);
