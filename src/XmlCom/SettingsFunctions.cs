@@ -31,7 +31,7 @@ namespace XmlCom
                 try
                 {
                     XmlSerializer reader = new XmlSerializer(typeof(Settings));
-                    System.IO.FileStream file = new System.IO.FileStream(_path, System.IO.FileMode.Open);
+                    using System.IO.FileStream file = new System.IO.FileStream(_path, System.IO.FileMode.Open);
                     _set = (Settings)reader.Deserialize(file);
                     file.Close();
                     return (_set);
@@ -97,7 +97,7 @@ namespace XmlCom
                 try
                 {
                     XmlSerializer reader = new XmlSerializer(typeof(eq_type));
-                    System.IO.FileStream file = new System.IO.FileStream("eq_type.xml", System.IO.FileMode.Open);
+                    using System.IO.FileStream file = new System.IO.FileStream("eq_type.xml", System.IO.FileMode.Open);
                     _eq = (eq_type)reader.Deserialize(file);
                     file.Close();
                     return (_eq);
