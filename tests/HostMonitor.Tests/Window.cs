@@ -26,7 +26,8 @@ namespace HostMonitor.Tests
 
         // The Settings.xml found before the tests ran (null: none), and whether its folder was there; put back when they end.
         static readonly byte[] found = File.Exists(SettingsPath) ? File.ReadAllBytes(SettingsPath) : null;
-        static readonly bool folderFound = Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(SettingsPath)));
+        static readonly string folder = Path.GetDirectoryName(Path.GetFullPath(SettingsPath));
+        static readonly bool folderFound = Directory.Exists(folder);
 
         static Window()
         {
@@ -36,9 +37,10 @@ namespace HostMonitor.Tests
 
         static void PutBack()
         {
+            // Safe to run twice, where both events are raised.
             if (found != null) File.WriteAllBytes(SettingsPath, found);
-            else if (!folderFound) Directory.Delete(Path.GetDirectoryName(Path.GetFullPath(SettingsPath)), true);
-            else File.Delete(SettingsPath);
+            else if (folderFound) File.Delete(SettingsPath);
+            else if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
 
         public Window(Settings settings)
