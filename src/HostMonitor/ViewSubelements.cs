@@ -193,7 +193,8 @@ namespace HostMonitor
             {
                 if (listsub.Visible)
                 {
-                    update_subelements();
+                    // The pass reads and changes the list, so it runs on the window's own thread.
+                    Invoke(new Action(update_subelements));
                     Thread.Sleep(500);
                 }
                 else

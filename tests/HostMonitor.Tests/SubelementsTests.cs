@@ -64,6 +64,11 @@ namespace HostMonitor.Tests
 
                 Assert.True(Wait.Until(() => Back(w, list, "out") == Color.Red));
                 Assert.Equal(Color.White, Back(w, list, "in"));
+
+                // the refresh changes the rows on the window's thread only, never while that thread works on them
+                SubEntrys inRange = (SubEntrys)((Entrys)w.Host("device").EntrysInfo[0]).SubEntrysInfo[0];
+                Assert.Equal("50", w.On(() => { inRange.entryCurrentValue = 60; System.Threading.Thread.Sleep(1500); return list.Items[0].SubItems[3].Text; }));
+                Assert.True(Wait.Until(() => Row(w, list, "in")[3] == "60"));
             }
 
             using (Window w = new Window(Settings(true)))
