@@ -183,17 +183,18 @@ namespace HostMonitor
 
         /// <summary>
         /// Runs on the background thread for the life of the form and never returns by itself; it
-        /// is ended only by the Abort in stop_updateLists. While the list is hidden it checks once
-        /// a second without updating.
+        /// is ended only by the Abort in stop_updateLists. While the list is hidden, or the window
+        /// has no handle yet, it checks once a second without updating.
         /// </summary>
         private void updateSubElements()
         {
 
             while (true)
             {
-                if (listsub.Visible)
+                // The pass reads and changes the list, so it runs on the window's own thread, which
+                // Invoke reaches once the window's handle is made there.
+                if (listsub.Visible && IsHandleCreated)
                 {
-                    // The pass reads and changes the list, so it runs on the window's own thread.
                     Invoke(new Action(update_subelements));
                     Thread.Sleep(500);
                 }
