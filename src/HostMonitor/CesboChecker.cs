@@ -123,13 +123,17 @@ namespace HostMonitor
             // start a reconnect.
             exiting = true;
 
-            if (websockets_list != null && websockets_list.Count > 0)
+            // Under the lock that a reconnect takes, so no socket is added while the list is walked.
+            lock (websockets_list)
             {
-                foreach (KeyValuePair<Host, WebSocket> wd in websockets_list)
+                if (websockets_list != null && websockets_list.Count > 0)
                 {
-                    WebSocket temp_wb = wd.Value;
-                    temp_wb.Close();
-                    temp_wb.Dispose();
+                    foreach (KeyValuePair<Host, WebSocket> wd in websockets_list)
+                    {
+                        WebSocket temp_wb = wd.Value;
+                        temp_wb.Close();
+                        temp_wb.Dispose();
+                    }
                 }
             }
 
@@ -214,24 +218,31 @@ namespace HostMonitor
             // once per interval.
             System.Threading.Thread.Sleep(_form.sSetings.ping_interval);
 
-            if (!object.ReferenceEquals(h.wb, null))
+            // Stop may have run during the sleep. The check and the reopen hold the lock that Stop
+            // takes to close the sockets, so no socket is opened after Stop.
+            lock (websockets_list)
             {
-                try
+                if (exiting) return;
+
+                if (!object.ReferenceEquals(h.wb, null))
                 {
-                    h.wb.Open();
+                    try
+                    {
+                        h.wb.Open();
+                    }
+                    catch (Exception exc)
+                    {
+                        // If reopening the existing socket throws, a new socket is built; open_wb adds
+                        // a new entry to websockets_list on every call.
+                        open_wb( h );            
+                        Console.WriteLine("Websocket_Closed: " + exc.Message);
+                    }
                 }
-                catch (Exception exc)
+                else
                 {
-                    // If reopening the existing socket throws, a new socket is built; open_wb adds
-                    // a new entry to websockets_list on every call.
-                    open_wb( h );            
-                    Console.WriteLine("Websocket_Closed: " + exc.Message);
+                    open_wb( h );
                 }
             }
-            else
-            {
-                open_wb( h );
-            }           
         }
 
         // Triggered on error

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 using XmlCom;
 
@@ -61,7 +62,7 @@ namespace HostMonitor.Tests
             streamer.CesboStreams.Add(new cstream { id = "one", name = "one" });
             streamer.CesboStreams.Add(new cstream { id = "two", name = "two" });
             Settings s = Make.Settings(60000, streamer);
-            s.ping_interval = 500;
+            s.ping_interval = 2000;
 
             Window w;
             cstream one, two;
@@ -89,8 +90,15 @@ namespace HostMonitor.Tests
                 {
                     Assert.True(Wait.Until(() => one.bitrate == 5000, 15000), "no reconnect");
                 }
+                // the window closes while the checker waits ping_interval to reconnect
+                Thread.Sleep(500);
             }
             Assert.Empty(w.Host("streamer").streams);
+            using (Streamer after = new Streamer(port))
+            {
+                Thread.Sleep(3000);
+                Assert.False(after.Printed("connected"), "a socket opened after Stop");
+            }
         }
     }
 }
