@@ -64,8 +64,9 @@ namespace HostMonitor
 	        {
 		        if ( !object.ReferenceEquals(_thread, null) )
 		        {
-                    // Per-host check threads are not aborted here; any still running decrement
-                    // AsyncCount when they finish.
+                    // Per-host check threads are not aborted here. Clearing snmp_running takes
+                    // back their slots: the next Start counts from 0, and a check still running
+                    // does not decrement AsyncCount when it finishes.
                     foreach (Group group in _form.sSetings.GroupsInfo)
                     {
                         foreach (Host Item in group.HostsInfo)
@@ -124,25 +125,31 @@ namespace HostMonitor
 						        // A host whose check thread is still alive is skipped for up to
 						        // five passes, counted in thread_busy. On the next pass with
 						        // thread_busy at 5, the thread is aborted and its slot released,
-						        // so a fresh check can start in the same pass.
-						        if (use_Thread && !object.ReferenceEquals(item.Thread_snmp, null) && item.Thread_snmp.IsAlive)
+						        // so a fresh check can start in the same pass. The thread is read
+						        // once: the check clears item.Thread_snmp as it ends.
+						        Thread busy = item.Thread_snmp;
+						        if (use_Thread && !object.ReferenceEquals(busy, null) && busy.IsAlive)
 						        {				
 							        //Thread regasit, nu mai pornesc un thread 2 verificari. Facut pentru a elimina hanguri pe unele device-uri.
 							        if ( item.thread_busy >= 5)
 							        {
-								        item.Thread_snmp.Abort();
+								        busy.Abort();
 								
-								        clear_Thread(item);
 								        lock(this) 
 								        {
-									        AsyncCount = AsyncCount - 1;
-									        _form.sSetings.snmp_running_threads = AsyncCount;
+									        // The thread may have given its slot back already, as it ended.
+									        if (item.snmp_running)
+									        {
+										        AsyncCount = AsyncCount - 1;
+										        _form.sSetings.snmp_running_threads = AsyncCount;
+									        }
+									        clear_Thread(item);
 								        }
 
 								        _log("Thread Triggered dispose [" + item.thread_busy + "]:" + item.description + " " + item.snmp_running.ToString());
 								
 							        } else {						
-								        _log("Thread Host already running [" + item.thread_busy + "]:" + item.description + " " + item.snmp_running.ToString() + " State: " + item.Thread_snmp.ThreadState.ToString());								
+								        _log("Thread Host already running [" + item.thread_busy + "]:" + item.description + " " + item.snmp_running.ToString() + " State: " + busy.ThreadState.ToString());								
 								        item.thread_busy++;
 								        continue;
 							        }
@@ -153,7 +160,7 @@ namespace HostMonitor
 						        // is still true means Check ended without clearing the host. The
 						        // slot is released here; a normal end of Check already sets
 						        // snmp_running to false.
-						        if ( use_Thread && !object.ReferenceEquals(item.Thread_snmp, null) && (item.Thread_snmp.ThreadState == ThreadState.Stopped || item.Thread_snmp.ThreadState == ThreadState.Aborted || item.Thread_snmp.ThreadState == ThreadState.Unstarted) && item.snmp_running)
+						        if ( use_Thread && !object.ReferenceEquals(busy, null) && (busy.ThreadState == ThreadState.Stopped || busy.ThreadState == ThreadState.Aborted || busy.ThreadState == ThreadState.Unstarted) && item.snmp_running)
 						        {
 							        // Thread crapat fara sa ajunga la sfarsit da cumva. Facut pentru prevenirea inghetarii
 							        clear_Thread( item, false );	
@@ -207,7 +214,8 @@ namespace HostMonitor
 				        }//foreach host			
 			        }//foreach group
 
-		        } catch ( Exception ){
+		        } catch ( Exception Exp ){
+			        _log("Snmp Loop: " + Exp.Message);
 		        }
 	        }
 	
@@ -403,10 +411,15 @@ namespace HostMonitor
 		        // SNMP test finished
 		        lock(this) 
 		        {
-			        // Reached on every path out of the try, including after an exception, so each
-			        // started check gives its slot back once.
-			        AsyncCount = AsyncCount - 1;
-			        _form.sSetings.snmp_running_threads = AsyncCount;;
+			        // Reached on every path out of the try, including after an exception. The slot
+			        // is given back only while snmp_running holds it: the main loop's abort of a busy
+			        // thread, or a Stop (the next Start counts from 0), has taken it back already.
+			        if (e.Item.snmp_running)
+			        {
+				        AsyncCount = AsyncCount - 1;
+				        _form.sSetings.snmp_running_threads = AsyncCount;;
+			        }
+			        e.Item.snmp_running = false;
 		        }
 		        e.Item.snmp_finished = true;
 		        clear_Thread(e.Item, true);	
