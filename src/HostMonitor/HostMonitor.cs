@@ -141,7 +141,7 @@ namespace HostMonitor
             {
                 if (syslog == null)
                 {
-                    syslog = new Syslog.Syslog(new Syslog.SenderUdp(new IPEndPoint(IPAddress.Parse(sSetings.syslog_ip), int.Parse(sSetings.syslog_port))));
+                    syslog = new Syslog.Syslog(new Syslog.SenderUdp(new IPEndPoint(IPAddress.Parse(sSetings.syslog_ip), int.Parse(sSetings.syslog_port)))) { AppName = Application.ProductName };
                 }
                 syslog.SendMessage(ImportantErr ? Syslog.Level.Error : Syslog.Level.Information, Syslog.Facility.Local0, Application.ProductName, message);
             }

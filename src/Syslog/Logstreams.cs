@@ -21,7 +21,7 @@ namespace Syslog
     /// <summary>
     /// Sends each syslog frame as exactly one UDP datagram, with no extra framing.
     /// </summary>
-    public class SenderUdp : Sender
+    public class SenderUdp : Sender, IDisposable
     {
 
         private UdpClient client;
@@ -44,11 +44,18 @@ namespace Syslog
         }
 
         /// <summary>
-        /// The socket is closed only when the garbage collector finalizes the sender.
+        /// Dispose closes the socket; a sender not disposed has it closed when the garbage
+        /// collector finalizes it.
         /// </summary>
         ~SenderUdp()
         {
             client.Close();
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+            GC.SuppressFinalize(this);
         }
 
 
@@ -112,15 +119,16 @@ namespace Syslog
             // An empty ProcID falls back to the current process id.
             string procID = (String.IsNullOrEmpty(ProcID)) ? System.Diagnostics.Process.GetCurrentProcess().Id.ToString() : ProcID;
             messageID = (String.IsNullOrEmpty(messageID)) ? NILVALUE : messageID;
+            string appName = (String.IsNullOrEmpty(AppName)) ? NILVALUE : AppName;
             
-            // messageID, or "-" when empty, fills both the APP-NAME and the MSGID positions.
-            // Fields are separated by single spaces.
+            // AppName fills the APP-NAME position and messageID the MSGID position, each "-" when
+            // empty. Fields are separated by single spaces.
             string preStructuredData = String.Format("{0}{1} {2} {3} {4} {5} {6}",
                                         header,             //Header
                                         VERSION,            //Version
                                         timestamp,
                                         hostname,
-                                        messageID,          //APP-NAME (NILVALUE = None)
+                                        appName,            //APP-NAME (NILVALUE = None)
                                         procID,
                                         messageID
                                         );
@@ -130,8 +138,8 @@ namespace Syslog
 
 
             List<byte> fullMessage = new List<byte>();
-            // The header is ASCII-encoded, so non-ASCII characters in hostname or messageID become
-            // '?'. Only the free-text message is UTF-8.
+            // The header is ASCII-encoded, so non-ASCII characters in hostname, AppName or messageID
+            // become '?'. Only the free-text message is UTF-8.
             fullMessage.AddRange(Encoding.ASCII.GetBytes(preStructuredData));
             fullMessage.AddRange(Encoding.ASCII.GetBytes(" "));
             fullMessage.AddRange(Encoding.ASCII.GetBytes(structuredData));

@@ -43,6 +43,19 @@ namespace HostMonitor.Tests
         }
 
         [Fact]
+        public void The_app_name_and_the_message_id_fill_their_own_fields()
+        {
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                server.Client.ReceiveTimeout = 2000;
+                Syslog.Syslog syslog = new Syslog.Syslog(new Syslog.SenderUdp((IPEndPoint)server.Client.LocalEndPoint)) { AppName = "app" };
+                syslog.SendMessage(Syslog.Level.Warning, Syslog.Facility.Local0, "id", "text");
+                IPEndPoint from = null;
+                Assert.Matches(@"^<132>1 \S+ \S+ app \d+ id - text$", Encoding.UTF8.GetString(server.Receive(ref from)));
+            }
+        }
+
+        [Fact]
         public void Nothing_goes_to_syslog_without_use_syslog()
         {
             Assert.Null(Logged(false, true));
