@@ -93,7 +93,7 @@ namespace XmlCom
                 {
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12 | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls;
 
-                    XmlTextReader reader = new XmlTextReader(url);
+                    using XmlTextReader reader = new XmlTextReader(url);
                     reader.DtdProcessing = DtdProcessing.Prohibit;
                     XmlSerializer ser = new XmlSerializer(typeof(List<Host>));
                     List<Host> rem_hosts = (List<Host>)ser.Deserialize(reader);

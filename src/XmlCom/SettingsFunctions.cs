@@ -65,7 +65,7 @@ namespace XmlCom
 
             XmlSerializer writer =
             new XmlSerializer(typeof(Settings));
-            TextWriter file = new StreamWriter(_path);
+            using TextWriter file = new StreamWriter(_path);
             writer.Serialize(file, srv_list);
             file.Close();
         }
@@ -74,7 +74,7 @@ namespace XmlCom
         {
             try
             {
-                XmlTextReader reader = new XmlTextReader(remote_url + "eq_type.xml");
+                using XmlTextReader reader = new XmlTextReader(remote_url + "eq_type.xml");
                 reader.DtdProcessing = DtdProcessing.Prohibit;
                 XmlSerializer ser = new XmlSerializer(typeof(eq_type));
                 _eq = (eq_type)ser.Deserialize(reader);
@@ -120,14 +120,14 @@ namespace XmlCom
         {
             XmlSerializer writer =
             new XmlSerializer(typeof(eq_type));
-            TextWriter file = new StreamWriter("eq_type.xml");
+            using TextWriter file = new StreamWriter("eq_type.xml");
             writer.Serialize(file, srv_list);
             file.Close();
         }
         //check if new release
         public bool NewRelease()
         {
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
             Version v_remote = new Version(wc.DownloadString(remote_url + "version"));
             wc.Dispose();
             if (v_remote.CompareTo(new Version(Application.ProductVersion)) > 0)
