@@ -67,7 +67,7 @@ namespace HostMonitor.Tests
 
                 // the refresh changes the rows on the window's thread only, never while that thread works on them
                 SubEntrys inRange = (SubEntrys)((Entrys)w.Host("device").EntrysInfo[0]).SubEntrysInfo[0];
-                Assert.Equal("50", w.On(() => { inRange.entryCurrentValue = 60; System.Threading.Thread.Sleep(1500); return list.Items[0].SubItems[3].Text; }));
+                Assert.Equal("50", w.On(() => { inRange.entryCurrentValue = 60; System.Threading.Thread.Sleep(1500); return Row(w, list, "in")[3]; }));
                 Assert.True(Wait.Until(() => Row(w, list, "in")[3] == "60"));
             }
 

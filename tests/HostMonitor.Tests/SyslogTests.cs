@@ -8,20 +8,13 @@ namespace HostMonitor.Tests
 {
     public class SyslogTests
     {
-        static string Logged(bool use_syslog, bool important)
+        // What a UDP server on 127.0.0.1 receives in one datagram while send runs with its endpoint; null if nothing comes.
+        static string Received(System.Action<IPEndPoint> send)
         {
             using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 server.Client.ReceiveTimeout = 2000;
-                Settings s = Make.Settings(60000);
-                s.use_syslog = use_syslog;
-                s.syslog_ip = "127.0.0.1";
-                s.syslog_port = ((IPEndPoint)server.Client.LocalEndPoint).Port.ToString();
-
-                using (Window w = new Window(s))
-                {
-                    w.On(() => w.Form.log("disk full", important));
-                }
+                send((IPEndPoint)server.Client.LocalEndPoint);
                 try
                 {
                     IPEndPoint from = null;
@@ -32,6 +25,22 @@ namespace HostMonitor.Tests
                     return null;
                 }
             }
+        }
+
+        static string Logged(bool use_syslog, bool important)
+        {
+            return Received(server =>
+            {
+                Settings s = Make.Settings(60000);
+                s.use_syslog = use_syslog;
+                s.syslog_ip = "127.0.0.1";
+                s.syslog_port = server.Port.ToString();
+
+                using (Window w = new Window(s))
+                {
+                    w.On(() => w.Form.log("disk full", important));
+                }
+            });
         }
 
         [Fact]
@@ -45,14 +54,8 @@ namespace HostMonitor.Tests
         [Fact]
         public void The_app_name_and_the_message_id_fill_their_own_fields()
         {
-            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                server.Client.ReceiveTimeout = 2000;
-                Syslog.Syslog syslog = new Syslog.Syslog(new Syslog.SenderUdp((IPEndPoint)server.Client.LocalEndPoint)) { AppName = "app" };
-                syslog.SendMessage(Syslog.Level.Warning, Syslog.Facility.Local0, "id", "text");
-                IPEndPoint from = null;
-                Assert.Matches(@"^<132>1 \S+ \S+ app \d+ id - text$", Encoding.UTF8.GetString(server.Receive(ref from)));
-            }
+            Assert.Matches(@"^<132>1 \S+ \S+ app \d+ id - text$", Received(server =>
+                new Syslog.Syslog(new Syslog.SenderUdp(server)) { AppName = "app" }.SendMessage(Syslog.Level.Warning, Syslog.Facility.Local0, "id", "text")));
         }
 
         [Fact]
