@@ -5,11 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using XmlCom;
-using SnmpSharpNet;
 
 using WebSocket4Net;
 using SuperSocket.ClientEngine;
-using System.Web.UI.WebControls;
 
 using System.Web.Script.Serialization;
 
@@ -80,7 +78,7 @@ namespace HostMonitor
             
 	        }
         
-        private void open_wb(Host hh)
+        private void open_wb(Host h)
         {
 
             string origin = "Mozilla/5.0 (Windows NT 10.0; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/49.0.2623.110 Safari/537.36";
@@ -91,7 +89,7 @@ namespace HostMonitor
             cookies.Add(new KeyValuePair<string, string>("Cache-Control", "no-cache"));
             cookies.Add(new KeyValuePair<string, string>("Upgrade", "websocket"));
 
-    		    WebSocket wb = new WebSocket("ws://" + hh.hostname + ":" + hh.cesboPort + "/control/event/", 
+    		    WebSocket wb = new WebSocket("ws://" + h.hostname + ":" + h.cesboPort + "/control/event/", 
                                    "",
                                    null,
                                    cookies,
@@ -102,17 +100,17 @@ namespace HostMonitor
 
             // Each handler receives the Host rather than the socket as sender, which is why the
             // handlers cast sender to Host.
-            wb.Opened += (Host, EventArgs) => websocket_Opened(hh, EventArgs);
-            wb.Error += (Host, ErrorEventArgs) => websocket_Error(hh, ErrorEventArgs);
-            wb.Closed += (Host, EventArgs) => websocket_Closed(hh, EventArgs);
-            wb.MessageReceived += (Host, MessageReceivedEventArgs) => websocket_MessageReceived(hh, MessageReceivedEventArgs);
+            wb.Opened += (s, args) => websocket_Opened(h, args);
+            wb.Error += (s, args) => websocket_Error(h, args);
+            wb.Closed += (s, args) => websocket_Closed(h, args);
+            wb.MessageReceived += (s, args) => websocket_MessageReceived(h, args);
 
             wb.Open();
 
-            hh.wb = wb;
+            h.wb = wb;
 
 	        // Add to websockets list
-	        websockets_list.Add(new KeyValuePair<Host, WebSocket>(hh, wb));
+	        websockets_list.Add(new KeyValuePair<Host, WebSocket>(h, wb));
         }
 
 
@@ -130,9 +128,8 @@ namespace HostMonitor
                 {
                     foreach (KeyValuePair<Host, WebSocket> wd in websockets_list)
                     {
-                        WebSocket temp_wb = wd.Value;
-                        temp_wb.Close();
-                        temp_wb.Dispose();
+                        wd.Value.Close();
+                        wd.Value.Dispose();
                     }
                 }
             }
@@ -267,22 +264,22 @@ namespace HostMonitor
 				
 				        JavaScriptSerializer jss = new JavaScriptSerializer();
 				
-				        Dictionary<string, string> fm = jss.Deserialize<Dictionary<string, string>>(e.Message);
+				        Dictionary<string, string> fields = jss.Deserialize<Dictionary<string, string>>(e.Message);
 				
-				        if ( !fm.ContainsKey("channel_id") ) return;
+				        if ( !fields.ContainsKey("channel_id") ) return;
 				
-				        cstream Channel = (cstream)h.streams[fm["channel_id"]];
+				        cstream Channel = (cstream)h.streams[fields["channel_id"]];
 				
 				        Channel.nr++;
 				        // Fields are read in order. A missing cc_error, pes_error or scrambled key
 				        // throws into the catch below, after nr and bitrate have already been
 				        // updated.
-				        Channel.bitrate = int.Parse( fm["bitrate"] );
-				        Channel.cc_error = int.Parse( fm["cc_error"] );
-				        Channel.pes_error = int.Parse( fm["pes_error"] );
+				        Channel.bitrate = int.Parse( fields["bitrate"] );
+				        Channel.cc_error = int.Parse( fields["cc_error"] );
+				        Channel.pes_error = int.Parse( fields["pes_error"] );
 				        // Compared case-insensitively; any value other than "true" counts as not
 				        // scrambled.
-				        if ( String.Equals(fm["scrambled"], "true", StringComparison.OrdinalIgnoreCase) )
+				        if ( String.Equals(fields["scrambled"], "true", StringComparison.OrdinalIgnoreCase) )
 				        {
 					        Channel.scrambled = true;
 				        } else {
@@ -320,7 +317,7 @@ namespace HostMonitor
         }
 
 
-	       // Log messade to console
+	       // Log message to console
 	        private void _log(string message)
 	        {		
 		        if (debug)
