@@ -113,11 +113,9 @@ namespace HostMonitor
 	        {
 		        try
 		        {
-			        foreach (Group item1 in _form.sSetings.GroupsInfo)
+			        foreach (Group group in _form.sSetings.GroupsInfo)
 			        {
-				
-				        Thread mainThread_snmp;
-				        foreach (Host item in item1.HostsInfo)
+				        foreach (Host item in group.HostsInfo)
 				        {
 					        if (item.status && item.type == "SNMP" && !item.dep_failed)
 					        {				
@@ -203,8 +201,7 @@ namespace HostMonitor
 										        CheckHostEventArgs CHE = new CheckHostEventArgs(item);
 										
 										        item.Thread_snmp = new Thread(new ThreadStart(() => Check(CHE)));
-										        mainThread_snmp = item.Thread_snmp;
-										        mainThread_snmp.Start();
+										        item.Thread_snmp.Start();
 									        }
 
 								        }
@@ -267,7 +264,7 @@ namespace HostMonitor
 				        lock(this) 
 				        {
 					        AsyncCount = AsyncCount - 1;
-					        _form.sSetings.snmp_running_threads = AsyncCount;;
+					        _form.sSetings.snmp_running_threads = AsyncCount;
 				        }
 				        e.Item.snmp_finished = true;
 				        clear_Thread(e.Item, true);
@@ -298,9 +295,9 @@ namespace HostMonitor
 			        {
 				        // The GET of the host's snmpOID acts as a reachability probe. A null
 				        // result counts as a host failure and no entries are checked this run.
-				        AsnType r1 = clientObj.SnmpGet(e.Item.snmpOID);
+				        AsnType probe = clientObj.SnmpGet(e.Item.snmpOID);
 
-				        if (!object.ReferenceEquals(r1, null))
+				        if (!object.ReferenceEquals(probe, null))
 				        {
 					        //
 					        // "GET" Success
@@ -313,14 +310,14 @@ namespace HostMonitor
 						        if (entry.walk)
 						        {
 							        // WALK SNMP
-							        Dictionary<string, walk_oid> rr = clientObj.SnmpWalk( entry.valueOID );
+							        Dictionary<string, walk_oid> rows = clientObj.SnmpWalk( entry.valueOID );
 
-							        if ( !object.ReferenceEquals (rr, null))
+							        if ( !object.ReferenceEquals (rows, null))
 							        {
     						        foreach (SubEntrys subs in entry.SubEntrysInfo)
 								        {
 									        walk_oid parsedData;
-									        if (rr.TryGetValue(subs.entryOID, out parsedData))
+									        if (rows.TryGetValue(subs.entryOID, out parsedData))
 									        {
 										        // int.Parse throws on a non-integer walk value. That
 										        // ends the whole check in the catch, and the
@@ -359,8 +356,8 @@ namespace HostMonitor
                                     }
 						        } else {
 							        // REGULAR SNMP
-							        AsnType r = clientObj.SnmpGet(entry.valueOID);
-							        if ( !object.ReferenceEquals (r, null))
+							        AsnType result = clientObj.SnmpGet(entry.valueOID);
+							        if ( !object.ReferenceEquals (result, null))
 							        {
 								        foreach(SubEntrys subs in entry.SubEntrysInfo)
 								        {
@@ -368,7 +365,7 @@ namespace HostMonitor
 									        // A GET value that does not parse becomes 0, which can
 									        // trip a lower bound. The same value is applied to
 									        // every subentry of the entry.
-									        int.TryParse(r.ToString() , out val);
+									        int.TryParse(result.ToString() , out val);
 									        subs.entryCurrentValue = val;
 
                                             subs.nr++;
@@ -417,7 +414,7 @@ namespace HostMonitor
 			        if (e.Item.snmp_running)
 			        {
 				        AsyncCount = AsyncCount - 1;
-				        _form.sSetings.snmp_running_threads = AsyncCount;;
+				        _form.sSetings.snmp_running_threads = AsyncCount;
 			        }
 			        e.Item.snmp_running = false;
 		        }
@@ -427,13 +424,13 @@ namespace HostMonitor
 
 	        }
 
-            // Log messade to console
+            // Log message to console
             private void _log(string message)
             {
                 _log(message, false);
             }        
             
-            // Log messade to console
+            // Log message to console
             private void _log(string message, bool send_to_main_log)
             {
                 _log(message, send_to_main_log, false);
