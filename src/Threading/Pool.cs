@@ -43,9 +43,9 @@ namespace Threading
         public int max_WaitSec = 10;
 
         private int max_Threads = 10;
-        private Type tp;
+        private Type type;
 
-        List<KeyValuePair<ThreadItem, Thread>> thp = new List<KeyValuePair<ThreadItem, Thread>>();
+        List<KeyValuePair<ThreadItem, Thread>> threads = new List<KeyValuePair<ThreadItem, Thread>>();
 
         /// <summary>
         /// Initializes a new instance of the Pool class.
@@ -55,7 +55,7 @@ namespace Threading
         public Pool(Type t, int max_T)
         {
             max_Threads = max_T;
-            tp = t;
+            type = t;
         }
         /// <summary>
         /// Starts the Pool thread manager.
@@ -77,16 +77,16 @@ namespace Threading
             check.Abort();
             run.Abort();
 
-            if (tp == Type.Thread)
+            if (type == Type.Thread)
             {
-                foreach (var pp in thp.ToList())
+                foreach (var pair in threads.ToList())
                 {
-                    if (!object.ReferenceEquals(pp, null))
+                    if (!object.ReferenceEquals(pair, null))
                     {
-                        pp.Value.Abort();
+                        pair.Value.Abort();
                         lock (this)
                         {
-                            thp.Remove(pp);
+                            threads.Remove(pair);
                             ThreadsRunning--;
                         }
                     }
@@ -101,13 +101,13 @@ namespace Threading
         /// </summary>
         private void RunThread( ThreadItem Item )
         {
-            if (tp == Type.Thread)
+            if (type == Type.Thread)
             {
                 Thread th = new Thread(Item._delegate);
                 
                 // Add to starttime and threadpool
                 Item.startTime = DateTime.Now;
-                thp.Add(new KeyValuePair<ThreadItem,Thread>(Item, th ));
+                threads.Add(new KeyValuePair<ThreadItem,Thread>(Item, th ));
                 th.Start();
                 lock(this) ThreadsRunning++;
                 Console.WriteLine("New Thread started: " + ThreadsRunning);
@@ -132,7 +132,7 @@ namespace Threading
                         if (ThreadsRunning < max_Threads)
                         {
                             Console.WriteLine("Found free thread!");
-                            var Item = ((ThreadItem)this.Queue.Dequeue());
+                            var Item = this.Queue.Dequeue();
                             RunThread(Item);
                         }
                         else
@@ -150,7 +150,7 @@ namespace Threading
         /// </summary>
         private void _CheckLoop()
         {
-            if (thp.Count == 0)
+            if (threads.Count == 0)
             {
                 // An empty list sleeps 50 ms so the run loop does not spin.
                 Thread.Sleep(50);
@@ -158,10 +158,10 @@ namespace Threading
             }
 
             // Walks backwards so RemoveAt(i) does not shift entries not yet visited.
-            for (int i = thp.Count-1; i >= 0; i--)
+            for (int i = threads.Count-1; i >= 0; i--)
             {
 
-                var thread = thp[i];
+                var thread = threads[i];
                 var item = thread.Key;
                 var th = thread.Value;
 
@@ -173,7 +173,7 @@ namespace Threading
                           th.Abort();
                           lock (this)
                           {
-                                thp.RemoveAt(i);
+                                threads.RemoveAt(i);
                                 ThreadsRunning--;
                           }
                           Console.WriteLine("Thread stoped: " + ThreadsRunning);
@@ -189,7 +189,7 @@ namespace Threading
                     
                     lock(this)
                     {
-                        thp.RemoveAt(i);
+                        threads.RemoveAt(i);
                         ThreadsRunning--;
                     }
 
