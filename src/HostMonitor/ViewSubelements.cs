@@ -73,10 +73,10 @@ namespace HostMonitor
 
                 if (h.EntrysInfo.Count > 0)
                 { // subelements for snmp
-                    ListViewGroup grp1 = new ListViewGroup();
-                    grp1.Header = h.description;
-                    grp1.Tag = h;
-                    listsub.Groups.Add(grp1);
+                    ListViewGroup entryGroup = new ListViewGroup();
+                    entryGroup.Header = h.description;
+                    entryGroup.Tag = h;
+                    listsub.Groups.Add(entryGroup);
 
                     foreach (XmlCom.Entrys e in h.EntrysInfo)
                     {
@@ -84,7 +84,7 @@ namespace HostMonitor
 
                             if (se.status || show_disabled)
                             {
-                                ListViewItem item = new ListViewItem(grp1);
+                                ListViewItem item = new ListViewItem(entryGroup);
                                 item.Text = se.entryName;
                                 item.SubItems.Add(se.entryType);
                                 item.SubItems.Add(se.nr.ToString());
@@ -126,15 +126,15 @@ namespace HostMonitor
                 if (h.CesboStreams.Count > 0)
                 { // subelemenets for cesbo streams
 
-                    ListViewGroup grp2 = new ListViewGroup();
-                    grp2.Header = h.description;
-                    grp2.Tag = h;
-                    listsub.Groups.Add(grp2);
+                    ListViewGroup streamGroup = new ListViewGroup();
+                    streamGroup.Header = h.description;
+                    streamGroup.Tag = h;
+                    listsub.Groups.Add(streamGroup);
 
 
                     foreach (XmlCom.cstream cs in h.CesboStreams)
                     {
-                        ListViewItem item = new ListViewItem(grp2);
+                        ListViewItem item = new ListViewItem(streamGroup);
                         item.Text = cs.name;
                         item.SubItems.Add(cs.eqtype);
                         item.SubItems.Add(cs.nr.ToString());
