@@ -9,7 +9,7 @@ namespace HostMonitor
     public partial class HostMonitor : Form
     {
         public Settings sSetings;
-        SettingsFunctions settings = new SettingsFunctions();
+        SettingsFunctions settingsFunctions = new SettingsFunctions();
         SnmpChecker snmpChecker;
         CesboChecker cesboChecker;
         Syslog.Syslog syslog;
@@ -23,7 +23,7 @@ namespace HostMonitor
 
         private void HostMonitor_Load(object sender, EventArgs e)
         {
-            sSetings = settings.LoadSetings();
+            sSetings = settingsFunctions.LoadSetings();
             foreach (Group g in sSetings.GroupsInfo)
             {
                 foreach (Host h in g.HostsInfo)
@@ -51,7 +51,7 @@ namespace HostMonitor
             timerStatus.Stop();
             snmpChecker.Stop();
             cesboChecker.Stop();
-            settings.SaveSettings(sSetings);
+            settingsFunctions.SaveSettings(sSetings);
         }
 
         /// <summary>
