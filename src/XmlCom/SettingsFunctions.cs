@@ -38,7 +38,7 @@ namespace XmlCom
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show("Error:" + ex.Message.ToString(), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Error:" + ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     _set = new Settings();
                     return (_set);
                 }
@@ -104,7 +104,7 @@ namespace XmlCom
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show("Error:" + ex.Message.ToString(), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Error:" + ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     _eq = new eq_type();
                     return (_eq);
                 }
