@@ -133,16 +133,9 @@ namespace HostMonitor
 							        {
 								        busy.Abort();
 								
-								        lock(this) 
-								        {
-									        // The thread may have given its slot back already, as it ended.
-									        if (item.snmp_running)
-									        {
-										        AsyncCount = AsyncCount - 1;
-										        _form.sSetings.snmp_running_threads = AsyncCount;
-									        }
-									        clear_Thread(item);
-								        }
+								        // The thread may have given its slot back already, as it ended.
+								        release_Slot(item);
+								        clear_Thread(item);
 
 								        _log("Thread Triggered dispose [" + item.thread_busy + "]:" + item.description + " " + item.snmp_running.ToString());
 								
@@ -161,13 +154,8 @@ namespace HostMonitor
 						        if ( use_Thread && !object.ReferenceEquals(busy, null) && (busy.ThreadState == ThreadState.Stopped || busy.ThreadState == ThreadState.Aborted || busy.ThreadState == ThreadState.Unstarted) && item.snmp_running)
 						        {
 							        // Thread crapat fara sa ajunga la sfarsit da cumva. Facut pentru prevenirea inghetarii
+							        release_Slot(item);
 							        clear_Thread( item, false );	
-							
-							        lock(this) 
-							        {
-								        AsyncCount = AsyncCount - 1;
-								        _form.sSetings.snmp_running_threads = AsyncCount;
-							        }
 							        _log("Abnormal dispose [" + item.thread_busy + "]:" + item.description + " " + item.snmp_running.ToString());							
 						        }
 						
@@ -216,6 +204,24 @@ namespace HostMonitor
 		        }
 	        }
 	
+	        /// <summary>
+	        /// Gives the host's slot back, under the lock, only while snmp_running holds it: the main
+	        /// loop's abort of a busy thread, or a Stop (the next Start counts from 0), may have taken
+	        /// it back already.
+	        /// </summary>
+	        private void release_Slot(Host h)
+	        {
+		        lock(this)
+		        {
+			        if (h.snmp_running)
+			        {
+				        AsyncCount = AsyncCount - 1;
+				        _form.sSetings.snmp_running_threads = AsyncCount;
+			        }
+			        h.snmp_running = false;
+		        }
+	        }
+
 	        private void clear_Thread(Host h)
 	        {
 		        clear_Thread(h, false);
@@ -260,12 +266,7 @@ namespace HostMonitor
 			        // returns before any SNMP traffic.
 			        if ( !e.Item.status ) 
 			        {
-				        e.Item.snmp_running = false;
-				        lock(this) 
-				        {
-					        AsyncCount = AsyncCount - 1;
-					        _form.sSetings.snmp_running_threads = AsyncCount;
-				        }
+				        release_Slot(e.Item);
 				        e.Item.snmp_finished = true;
 				        clear_Thread(e.Item, true);
 				        return null;
@@ -405,19 +406,8 @@ namespace HostMonitor
 			        _log("Snmp Check: " + Exp.Message, true);
 		        }
 
-		        // SNMP test finished
-		        lock(this) 
-		        {
-			        // Reached on every path out of the try, including after an exception. The slot
-			        // is given back only while snmp_running holds it: the main loop's abort of a busy
-			        // thread, or a Stop (the next Start counts from 0), has taken it back already.
-			        if (e.Item.snmp_running)
-			        {
-				        AsyncCount = AsyncCount - 1;
-				        _form.sSetings.snmp_running_threads = AsyncCount;
-			        }
-			        e.Item.snmp_running = false;
-		        }
+		        // SNMP test finished; reached on every path out of the try, including after an exception.
+		        release_Slot(e.Item);
 		        e.Item.snmp_finished = true;
 		        clear_Thread(e.Item, true);	
 		        return null;			
